@@ -561,7 +561,7 @@ namespace ContentLibraryDataConnector
                             var typeSign = GetComparisonTypeSignVal(criteria, out fieldBeforeClause);
                             if (fieldBeforeClause)
                             {
-                                result = "[" + criteria.FieldName + "]" + typeSign;
+                                result = "([" + criteria.FieldName + "]" + typeSign + ")";
                             }
                             else
                             {
@@ -629,7 +629,7 @@ namespace ContentLibraryDataConnector
                     if (Microsoft.VisualBasic.Information.IsDate(multiAnswer.FieldValue))
                     {
                         // Excludes the span from midnight of D to midnight of D+1.
-                        return " not between '" + EscapeText(Convert.ToDateTime(multiAnswer.FieldValue).Date.ToString("yyyy-MM-dd HH:mm:ss", System.Threading.Thread.CurrentThread.CurrentCulture)) + "' and '" + EscapeText(Convert.ToDateTime(multiAnswer.FieldValue).Date.AddDays(1).ToString("yyyy-MM-dd HH:mm:ss", System.Threading.Thread.CurrentThread.CurrentCulture)) + "'";
+                        return " < '" + EscapeText(Convert.ToDateTime(multiAnswer.FieldValue).Date.ToString("yyyy-MM-dd HH:mm:ss", System.Threading.Thread.CurrentThread.CurrentCulture)) + "' or [" + multiAnswer.FieldName + "] > '" + EscapeText(Convert.ToDateTime(multiAnswer.FieldValue).Date.AddDays(1).ToString("yyyy-MM-dd HH:mm:ss", System.Threading.Thread.CurrentThread.CurrentCulture)) + "'";
                     }
                     else
                     {
@@ -647,7 +647,7 @@ namespace ContentLibraryDataConnector
                     {
                         // Without a comparison type, a date matches the range from midnight of D
                         // to midnight of D+1, which covers all of day D.
-                        return " between '" + EscapeText(Convert.ToDateTime(multiAnswer.FieldValue).Date.ToString("yyyy-MM-dd HH:mm:ss", System.Threading.Thread.CurrentThread.CurrentCulture)) + "' and '" + EscapeText(Convert.ToDateTime(multiAnswer.FieldValue).Date.AddDays(1).ToString("yyyy-MM-dd HH:mm:ss", System.Threading.Thread.CurrentThread.CurrentCulture)) + "'";
+                        return " >= '" + EscapeText(Convert.ToDateTime(multiAnswer.FieldValue).Date.ToString("yyyy-MM-dd HH:mm:ss", System.Threading.Thread.CurrentThread.CurrentCulture)) + "' and [" + multiAnswer.FieldName + "] <= '" + EscapeText(Convert.ToDateTime(multiAnswer.FieldValue).Date.AddDays(1).ToString("yyyy-MM-dd HH:mm:ss", System.Threading.Thread.CurrentThread.CurrentCulture)) + "'";
                     }
                     else
                     {
