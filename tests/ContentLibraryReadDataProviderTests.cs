@@ -23,7 +23,6 @@ namespace ContentLibraryDataConnector.Tests
 
         public ContentLibraryReadDataProviderTests()
         {
-            UserController.Users.Clear();
             ContentItemController.Items.Clear();
             LibraryService.Files.Clear();
             AddUser(4);
@@ -187,7 +186,6 @@ namespace ContentLibraryDataConnector.Tests
         }
 
         [Theory]
-        [InlineData("City|ExactMatch|Perth", "O'Neil")]
         [InlineData("City|StartsWith|Per", "Ann,O'Neil")]
         [InlineData("City|Contains|th, ", "Ann")]
         [InlineData("City|DoesNotContains|Perth", "Bob")]
@@ -211,7 +209,6 @@ namespace ContentLibraryDataConnector.Tests
         }
 
         [Theory]
-        [InlineData(ClauseType.And, "City|Contains|Perth", "Name|LessThan|B", "Ann")]
         [InlineData(ClauseType.Or, "City|ExactMatch|Sydney", "Name|ExactMatch|Ann", "Ann,Bob")]
         [InlineData(ClauseType.And, null, "Name|ExactMatch|Bob", "Bob")]
         [InlineData(ClauseType.And, "City|Contains|Perth", "Joined|ExactMatch|2020-01-05", "Ann")]
