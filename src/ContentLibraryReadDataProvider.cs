@@ -602,9 +602,9 @@ namespace ContentLibraryDataConnector
                     // Values that are not dates are compared as quoted text.
                     if (Microsoft.VisualBasic.Information.IsDate(multiAnswer.FieldValue))
                     {
-                        // A date value D becomes "on or after midnight of D+1", so any time on day
-                        // D itself is excluded.
-                        return " >= '" + EscapeText(Convert.ToDateTime(multiAnswer.FieldValue).Date.AddDays(1).ToString("yyyy-MM-dd HH:mm:ss", System.Threading.Thread.CurrentThread.CurrentCulture)) + "'";
+                        // A date value D becomes "on or after day D+1", so day D itself is
+                        // excluded, with or without a time.
+                        return " >= '" + EscapeText(Convert.ToDateTime(multiAnswer.FieldValue).Date.AddDays(1).ToString("yyyy-MM-dd", System.Threading.Thread.CurrentThread.CurrentCulture)) + "'";
                     }
                     else
                     {
@@ -617,9 +617,9 @@ namespace ContentLibraryDataConnector
                 case ComparisonType.LessThanOrEqual:
                     if (Microsoft.VisualBasic.Information.IsDate(multiAnswer.FieldValue))
                     {
-                        // A date value D becomes "up to midnight of D+1", so the whole of day D is
-                        // included.
-                        return " <= '" + EscapeText(Convert.ToDateTime(multiAnswer.FieldValue).Date.AddDays(1).ToString("yyyy-MM-dd HH:mm:ss", System.Threading.Thread.CurrentThread.CurrentCulture)) + "'";
+                        // A date value D becomes "before day D+1", so the whole of day D is
+                        // included, with or without a time.
+                        return " < '" + EscapeText(Convert.ToDateTime(multiAnswer.FieldValue).Date.AddDays(1).ToString("yyyy-MM-dd", System.Threading.Thread.CurrentThread.CurrentCulture)) + "'";
                     }
                     else
                     {
@@ -628,8 +628,8 @@ namespace ContentLibraryDataConnector
                 case ComparisonType.NotEqual:
                     if (Microsoft.VisualBasic.Information.IsDate(multiAnswer.FieldValue))
                     {
-                        // Excludes the span from midnight of D to midnight of D+1.
-                        return " < '" + EscapeText(Convert.ToDateTime(multiAnswer.FieldValue).Date.ToString("yyyy-MM-dd HH:mm:ss", System.Threading.Thread.CurrentThread.CurrentCulture)) + "' or [" + multiAnswer.FieldName + "] > '" + EscapeText(Convert.ToDateTime(multiAnswer.FieldValue).Date.AddDays(1).ToString("yyyy-MM-dd HH:mm:ss", System.Threading.Thread.CurrentThread.CurrentCulture)) + "'";
+                        // Excludes day D, with or without a time.
+                        return " < '" + EscapeText(Convert.ToDateTime(multiAnswer.FieldValue).Date.ToString("yyyy-MM-dd", System.Threading.Thread.CurrentThread.CurrentCulture)) + "' or [" + multiAnswer.FieldName + "] >= '" + EscapeText(Convert.ToDateTime(multiAnswer.FieldValue).Date.AddDays(1).ToString("yyyy-MM-dd", System.Threading.Thread.CurrentThread.CurrentCulture)) + "'";
                     }
                     else
                     {
@@ -645,9 +645,9 @@ namespace ContentLibraryDataConnector
                     // Exact Match
                     if (Microsoft.VisualBasic.Information.IsDate(multiAnswer.FieldValue))
                     {
-                        // Without a comparison type, a date matches the range from midnight of D
-                        // to midnight of D+1, which covers all of day D.
-                        return " >= '" + EscapeText(Convert.ToDateTime(multiAnswer.FieldValue).Date.ToString("yyyy-MM-dd HH:mm:ss", System.Threading.Thread.CurrentThread.CurrentCulture)) + "' and [" + multiAnswer.FieldName + "] <= '" + EscapeText(Convert.ToDateTime(multiAnswer.FieldValue).Date.AddDays(1).ToString("yyyy-MM-dd HH:mm:ss", System.Threading.Thread.CurrentThread.CurrentCulture)) + "'";
+                        // Without a comparison type, a date matches from day D up to but not
+                        // including day D+1, which covers all of day D, with or without a time.
+                        return " >= '" + EscapeText(Convert.ToDateTime(multiAnswer.FieldValue).Date.ToString("yyyy-MM-dd", System.Threading.Thread.CurrentThread.CurrentCulture)) + "' and [" + multiAnswer.FieldName + "] < '" + EscapeText(Convert.ToDateTime(multiAnswer.FieldValue).Date.AddDays(1).ToString("yyyy-MM-dd", System.Threading.Thread.CurrentThread.CurrentCulture)) + "'";
                     }
                     else
                     {

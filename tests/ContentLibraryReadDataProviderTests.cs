@@ -17,7 +17,7 @@ namespace ContentLibraryDataConnector.Tests
     /// </summary>
     public class ContentLibraryReadDataProviderTests
     {
-        private const string m_People = "Name,City,Joined\nAnn,\"Perth, WA\",2020-01-05 13:00:00\nBob,Sydney,2021-03-04 09:00:00\nO'Neil,Perth,2022-07-19 16:30:00\n";
+        private const string m_People = "Name,City,Joined\nAnn,\"Perth, WA\",2020-01-05 13:00:00\nBob,Sydney,2021-03-04\nO'Neil,Perth,2022-07-19 16:30:00\n";
         private readonly Guid m_BusinessUnit = Guid.NewGuid();
         private readonly ContentLibraryReadDataProvider m_Provider = new ContentLibraryReadDataProvider();
 
@@ -203,6 +203,10 @@ namespace ContentLibraryDataConnector.Tests
         [InlineData("Joined|LessThanOrEqual|2021-03-04", "Ann,Bob")]
         [InlineData("Joined|ExactMatch|2020-01-05", "Ann")]
         [InlineData("Joined|NotEqual|2020-01-05", "Bob,O'Neil")]
+        [InlineData("Joined|GreaterThan|2021-03-03", "Bob,O'Neil")]
+        [InlineData("Joined|LessThanOrEqual|2021-03-03", "Ann")]
+        [InlineData("Joined|ExactMatch|2021-03-04", "Bob")]
+        [InlineData("Joined|NotEqual|2021-03-04", "Ann,O'Neil")]
         public void AClauseFiltersTheRows(string clause, string names)
         {
             Assert.Equal(names, Names(GetData("people", Clause(clause))));
