@@ -505,8 +505,9 @@ namespace ContentLibraryDataConnector
                     data = dv.ToTable();
                 }
             }
-            catch
+            catch (Exception ex)
             {
+                throw new IntelledoxDatasourceException("Invalid criteria '" + stringCrit + "'", ex);
             }
         }
 

@@ -212,6 +212,14 @@ namespace ContentLibraryDataConnector.Tests
             Assert.Equal(names, Names(GetData("people", Clause(clause))));
         }
 
+        [Fact]
+        public void CriteriaTheRowFilterRejectsFailGetData()
+        {
+            var ex = Assert.Throws<IntelledoxDatasourceException>(() => GetData("people", Clause("City|Contains|Per%th")));
+
+            Assert.Equal("Invalid criteria '[City] like 'Per%th''", ex.InnerException.Message);
+        }
+
         [Theory]
         [InlineData(ClauseType.Or, "City|ExactMatch|Sydney", "Name|ExactMatch|Ann", "Ann,Bob")]
         [InlineData(ClauseType.And, null, "Name|ExactMatch|Bob", "Bob")]
