@@ -135,7 +135,7 @@ namespace ContentLibraryDataConnector
             return result;
         }
 
-        public DataTable QueryData(string connectionString, string data, string query, Guid objectType, DataFilter criteria)
+        public DataTable QueryData(string connectionString, string data, string query, Guid objectType, DataFilter criteria, string username, string password)
         {
             DataTable ImportData = null;
             bool hasHeaderRow = false;
@@ -146,7 +146,7 @@ namespace ContentLibraryDataConnector
                 var dataReader = new TextFieldParser(new MemoryStream(Encoding.UTF8.GetBytes(data)));
                 // The columns are built from the library file named by the connection string, not
                 // from the supplied text.
-                ImportData = GetSchema(connectionString, query, new Guid("BDE56208-AE96-495B-8D91-7F882FAF4679"), criteria, "", "", false);
+                ImportData = GetSchema(connectionString, query, new Guid("BDE56208-AE96-495B-8D91-7F882FAF4679"), criteria, username, password, false);
                 SetParserOptions(dataReader, connectionString, ref hasHeaderRow, ref skipHeaderRows, ref skipFooterRows);
 
                 FillDataTable(dataReader, ImportData, hasHeaderRow, skipHeaderRows, skipFooterRows);

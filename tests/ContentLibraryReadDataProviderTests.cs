@@ -126,6 +126,15 @@ namespace ContentLibraryDataConnector.Tests
         }
 
         [Fact]
+        public void QueryDataFiltersTheSuppliedRowsUnderTheLibraryFileColumns()
+        {
+            var table = m_Provider.QueryData("people", "Cy,Perth,2020-01-01\nDee,Sydney,2020-02-02\n", "", Guid.Empty, Clause("City|ExactMatch|Perth"), "admin", "secret");
+
+            Assert.Equal("Name,City,Joined", Columns(table));
+            Assert.Equal("Cy", Names(table));
+        }
+
+        [Fact]
         public void InsertAndUpdateAreRefused()
         {
             Assert.False(m_Provider.CanInsert);
