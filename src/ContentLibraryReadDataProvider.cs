@@ -219,8 +219,6 @@ namespace ContentLibraryDataConnector
 
             try
             {
-                string contentLibraryName = string.Empty;
-                if (!string.IsNullOrEmpty(connectionString)) contentLibraryName = connectionString.Trim();
                 GetCsvSchema(connectionString, availableFields, username, password);                
             }
             catch (Exception ex)
@@ -238,8 +236,6 @@ namespace ContentLibraryDataConnector
 
             try
             {
-                string contentLibraryName = string.Empty;
-                if (!string.IsNullOrEmpty(connectionString)) contentLibraryName = connectionString.Trim();
                 GetCsvSchema(connectionString, availableFields, username, password);
             }
             catch (Exception ex)
