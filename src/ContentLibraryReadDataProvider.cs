@@ -311,9 +311,7 @@ namespace ContentLibraryDataConnector
                     // Only the number of fields is compared; names and order are not checked.
                     if (TextLineFields.Length == availableFields.Count)
                     {
-                        {
-                            return true;
-                        }
+                        return true;
                     }
                     else
                     {
@@ -400,9 +398,7 @@ namespace ContentLibraryDataConnector
                 {
                     if (rowCount >= skipHeaderRows)
                     {
-                        {
-                            errors.Add(ex);
-                        }
+                        errors.Add(ex);
                     }
                 }
 
