@@ -577,74 +577,74 @@ namespace ContentLibraryDataConnector
             return result;
         }
 
-        private string GetComparisonTypeSignVal(DataFilter multiAnswer, out bool fieldBeforeClause)
+        private string GetComparisonTypeSignVal(DataFilter criteria, out bool fieldBeforeClause)
         {
             fieldBeforeClause = true;
-            switch (multiAnswer.CompareType)
+            switch (criteria.CompareType)
             {
                 case ComparisonType.StartsWith:
-                    return " like '" + EscapeText(multiAnswer.FieldValue) + m_WildcardSign + "'";
+                    return " like '" + EscapeText(criteria.FieldValue) + m_WildcardSign + "'";
                 case ComparisonType.Contains:
-                    return " like '" + m_WildcardSign + EscapeText(multiAnswer.FieldValue) + m_WildcardSign + "'";
+                    return " like '" + m_WildcardSign + EscapeText(criteria.FieldValue) + m_WildcardSign + "'";
                 case ComparisonType.DoesNotContains:
-                    return " not like '" + m_WildcardSign + EscapeText(multiAnswer.FieldValue) + m_WildcardSign + "'";
+                    return " not like '" + m_WildcardSign + EscapeText(criteria.FieldValue) + m_WildcardSign + "'";
                 case ComparisonType.EndsWith:
-                    return " like '" + m_WildcardSign + EscapeText(multiAnswer.FieldValue) + "'";
+                    return " like '" + m_WildcardSign + EscapeText(criteria.FieldValue) + "'";
                 case ComparisonType.GreaterThan:
                     // IsDate decides between date-range handling and plain string comparison.
                     // Values that are not dates are compared as quoted text.
-                    if (Microsoft.VisualBasic.Information.IsDate(multiAnswer.FieldValue))
+                    if (Microsoft.VisualBasic.Information.IsDate(criteria.FieldValue))
                     {
                         // A date value D becomes "on or after day D+1", so day D itself is
                         // excluded, with or without a time.
-                        return " >= '" + EscapeText(Convert.ToDateTime(multiAnswer.FieldValue).Date.AddDays(1).ToString("yyyy-MM-dd", System.Threading.Thread.CurrentThread.CurrentCulture)) + "'";
+                        return " >= '" + EscapeText(Convert.ToDateTime(criteria.FieldValue).Date.AddDays(1).ToString("yyyy-MM-dd", System.Threading.Thread.CurrentThread.CurrentCulture)) + "'";
                     }
                     else
                     {
-                        return " > '" + EscapeText(multiAnswer.FieldValue) + "'";
+                        return " > '" + EscapeText(criteria.FieldValue) + "'";
                     }
                 case ComparisonType.GreaterThanOrEqual:
-                    return " >= '" + EscapeText(multiAnswer.FieldValue) + "'";
+                    return " >= '" + EscapeText(criteria.FieldValue) + "'";
                 case ComparisonType.LessThan:
-                    return " < '" + EscapeText(multiAnswer.FieldValue) + "'";
+                    return " < '" + EscapeText(criteria.FieldValue) + "'";
                 case ComparisonType.LessThanOrEqual:
-                    if (Microsoft.VisualBasic.Information.IsDate(multiAnswer.FieldValue))
+                    if (Microsoft.VisualBasic.Information.IsDate(criteria.FieldValue))
                     {
                         // A date value D becomes "before day D+1", so the whole of day D is
                         // included, with or without a time.
-                        return " < '" + EscapeText(Convert.ToDateTime(multiAnswer.FieldValue).Date.AddDays(1).ToString("yyyy-MM-dd", System.Threading.Thread.CurrentThread.CurrentCulture)) + "'";
+                        return " < '" + EscapeText(Convert.ToDateTime(criteria.FieldValue).Date.AddDays(1).ToString("yyyy-MM-dd", System.Threading.Thread.CurrentThread.CurrentCulture)) + "'";
                     }
                     else
                     {
-                        return " <= '" + EscapeText(multiAnswer.FieldValue) + "'";
+                        return " <= '" + EscapeText(criteria.FieldValue) + "'";
                     }
                 case ComparisonType.NotEqual:
-                    if (Microsoft.VisualBasic.Information.IsDate(multiAnswer.FieldValue))
+                    if (Microsoft.VisualBasic.Information.IsDate(criteria.FieldValue))
                     {
                         // Excludes day D, with or without a time.
-                        return " < '" + EscapeText(Convert.ToDateTime(multiAnswer.FieldValue).Date.ToString("yyyy-MM-dd", System.Threading.Thread.CurrentThread.CurrentCulture)) + "' or [" + multiAnswer.FieldName + "] >= '" + EscapeText(Convert.ToDateTime(multiAnswer.FieldValue).Date.AddDays(1).ToString("yyyy-MM-dd", System.Threading.Thread.CurrentThread.CurrentCulture)) + "'";
+                        return " < '" + EscapeText(Convert.ToDateTime(criteria.FieldValue).Date.ToString("yyyy-MM-dd", System.Threading.Thread.CurrentThread.CurrentCulture)) + "' or [" + criteria.FieldName + "] >= '" + EscapeText(Convert.ToDateTime(criteria.FieldValue).Date.AddDays(1).ToString("yyyy-MM-dd", System.Threading.Thread.CurrentThread.CurrentCulture)) + "'";
                     }
                     else
                     {
-                        return " <> '" + EscapeText(multiAnswer.FieldValue) + "'";
+                        return " <> '" + EscapeText(criteria.FieldValue) + "'";
                     }
                 case ComparisonType.Like:
                     fieldBeforeClause = false;
-                    return "'" + EscapeText(multiAnswer.FieldValue) + "' like ";
+                    return "'" + EscapeText(criteria.FieldValue) + "' like ";
                 case ComparisonType.NotLike:
                     fieldBeforeClause = false;
-                    return "'" + EscapeText(multiAnswer.FieldValue) + "' not like ";
+                    return "'" + EscapeText(criteria.FieldValue) + "' not like ";
                 default:
                     // Exact Match
-                    if (Microsoft.VisualBasic.Information.IsDate(multiAnswer.FieldValue))
+                    if (Microsoft.VisualBasic.Information.IsDate(criteria.FieldValue))
                     {
                         // Without a comparison type, a date matches from day D up to but not
                         // including day D+1, which covers all of day D, with or without a time.
-                        return " >= '" + EscapeText(Convert.ToDateTime(multiAnswer.FieldValue).Date.ToString("yyyy-MM-dd", System.Threading.Thread.CurrentThread.CurrentCulture)) + "' and [" + multiAnswer.FieldName + "] < '" + EscapeText(Convert.ToDateTime(multiAnswer.FieldValue).Date.AddDays(1).ToString("yyyy-MM-dd", System.Threading.Thread.CurrentThread.CurrentCulture)) + "'";
+                        return " >= '" + EscapeText(Convert.ToDateTime(criteria.FieldValue).Date.ToString("yyyy-MM-dd", System.Threading.Thread.CurrentThread.CurrentCulture)) + "' and [" + criteria.FieldName + "] < '" + EscapeText(Convert.ToDateTime(criteria.FieldValue).Date.AddDays(1).ToString("yyyy-MM-dd", System.Threading.Thread.CurrentThread.CurrentCulture)) + "'";
                     }
                     else
                     {
-                        return " = '" + EscapeText(multiAnswer.FieldValue) + "'";
+                        return " = '" + EscapeText(criteria.FieldValue) + "'";
                     }
             }
 
