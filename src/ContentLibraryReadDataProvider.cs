@@ -527,7 +527,7 @@ namespace ContentLibraryDataConnector
                             else
                             {
                                 // Two spaces keep " OR " the same length as " AND ", so removing
-                                // the last 5 characters at 496 strips either trailing separator.
+                                // the last 5 characters below strips either trailing separator.
                                 // For example, "(x AND y AND " becomes "(x AND y".
                                 clause = clause + retVal + "  OR ";
                             }
